@@ -1,0 +1,11 @@
+namespace Galmeria.Collaboration.ServerDataProvider
+{
+    public interface IDataFolderManager
+    {
+        #region Methods
+
+        string GetDirectoryPath();
+
+        #endregion
+    }
+}

@@ -1,0 +1,4 @@
+namespace Galmeria.Collaboration.VCS
+{
+    public sealed record Branch(BranchId Id, string BranchName);
+}

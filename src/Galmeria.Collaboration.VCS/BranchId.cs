@@ -1,0 +1,14 @@
+namespace Galmeria.Collaboration.VCS
+{
+    public sealed record BranchId(Guid Value)
+    {
+        #region Overridden methods
+
+        public override string ToString()
+        {
+            return Value.ToString();
+        }
+
+        #endregion
+    }
+}

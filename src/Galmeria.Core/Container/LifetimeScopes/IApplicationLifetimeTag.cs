@@ -1,0 +1,6 @@
+namespace Galmeria.Core.Container.LifetimeScopes
+{
+    public interface IApplicationLifetimeTag
+    {
+    }
+}
