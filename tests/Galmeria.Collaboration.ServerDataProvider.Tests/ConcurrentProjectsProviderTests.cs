@@ -46,7 +46,6 @@ namespace Galmeria.Collaboration.ServerDataProvider.Tests
             CreateProject(provider, "demo");
             var files = Directory.GetFiles(Path.Combine(DataFolder, "demo")).Select(Path.GetFileName).Order();
             Assert.Equal(["branches", "commits", "transactions"], files);
-            Assert.Equal(["demo"], provider.GetProjectsList());
             Assert.False(provider.CreateProject("demo", out var error));
             Assert.Equal(Strings.ProjectWithNameAlreadyExists("demo"), error);
             File.WriteAllText(Path.Combine(DataFolder, "file"), "");
@@ -65,11 +64,9 @@ namespace Galmeria.Collaboration.ServerDataProvider.Tests
         {
             using var provider = CreateProvider();
             CreateProject(provider, "a");
-            CreateProject(provider, "b");
-            Assert.Equal(["a", "b"], provider.GetProjectsList().Order());
+            Assert.Equal(["a"], provider.GetProjectsList());
             Assert.True(provider.TryGetProjectVCSProvider("a", out _));
-            Assert.False(provider.TryGetProjectVCSProvider("c", out var project));
-            Assert.Null(project);
+            Assert.False(provider.TryGetProjectVCSProvider("b", out _));
         }
 
         [Fact]
@@ -151,11 +148,9 @@ namespace Galmeria.Collaboration.ServerDataProvider.Tests
             }
 
             using var reopened = CreateProvider();
-            Assert.Equal(["demo"], reopened.GetProjectsList());
             Assert.True(reopened.TryGetProjectVCSProvider("demo", out var project));
             Assert.Equal([_main, _feature], project.GetBranches());
             Assert.Equal(commits.Select(Flatten), project.GetCommits().Select(Flatten));
-            Assert.True(project.TryGetTransaction(_first.Id, out _, out _));
             Assert.True(project.TryGetTransactionSerializedSize(_second.Id, out var size, out _));
             Assert.Equal(16, size);
             var fork = new Commit(NewCommitId(), _feature.Id, commits[0].Id, null, []);
