@@ -198,20 +198,20 @@ namespace Galmeria.Collaboration.ServerDataProvider
             {
                 if (!_branches.ContainsKey(commit.BranchId))
                 {
-                    errorDescription = Server.Shared.Resources.Strings.UnknownBranchWithIdInCommit(
+                    errorDescription = Strings.UnknownBranchWithIdInCommit(
                         commit.BranchId, commit.Id);
                     return false;
                 }
 
                 if (!commit.ParentId.Equals(CommitId.EmptyId) && !newCommitIds.Contains(commit.ParentId))
                 {
-                    errorDescription = Server.Shared.Resources.Strings.UnknownCommitParentInCommit(commit.Id, commit.ParentId);
+                    errorDescription = Strings.UnknownCommitParentInCommit(commit.Id, commit.ParentId);
                     return false;
                 }
 
                 if (commit.SecondParentId != null && !newCommitIds.Contains(commit.SecondParentId))
                 {
-                    errorDescription = Server.Shared.Resources.Strings.UnknownCommitSecondParentInCommit(
+                    errorDescription = Strings.UnknownCommitSecondParentInCommit(
                         commit.Id, commit.SecondParentId);
                     return false;
                 }
@@ -219,14 +219,14 @@ namespace Galmeria.Collaboration.ServerDataProvider
                 var unknownTransactionId = commit.TransactionsIds.FirstOrDefault(id => !_transactions.ContainsKey(id));
                 if (unknownTransactionId != null)
                 {
-                    errorDescription = Server.Shared.Resources.Strings.UnknownTransactionIdInCommit(
+                    errorDescription = Strings.UnknownTransactionIdInCommit(
                         commit.Id, unknownTransactionId);
                     return false;
                 }
 
                 if (!newCommitIds.Add(commit.Id))
                 {
-                    errorDescription = Server.Shared.Resources.Strings.CommitWithIdAlreadyExists(commit.Id);
+                    errorDescription = Strings.CommitWithIdAlreadyExists(commit.Id);
                     return false;
                 }
             }
@@ -279,7 +279,7 @@ namespace Galmeria.Collaboration.ServerDataProvider
             if (branchIdWithMultipleHeads != null)
             {
                 var branchName = _branches[branchIdWithMultipleHeads].BranchName;
-                errorDescription = Server.Shared.Resources.Strings.CommitCreatesMultipleHeadsInBranch(branchName);
+                errorDescription = Strings.CommitCreatesMultipleHeadsInBranch(branchName);
                 return false;
             }
 
