@@ -193,7 +193,7 @@ namespace Galmeria.Collaboration.ServerDataProvider
             ThrowIfDisposed();
             Guard.ThrowIf.Argument.IsStructNotInitialized(commits.IsValid);
             using var _ = _rwLock.UsingWriteLock();
-            var newCommitIds = new HashSet<CommitId>(_commits.Keys);
+            var knownCommitIds = new HashSet<CommitId>(_commits.Keys);
             foreach (var commit in commits)
             {
                 if (!_branches.ContainsKey(commit.BranchId))
@@ -203,13 +203,13 @@ namespace Galmeria.Collaboration.ServerDataProvider
                     return false;
                 }
 
-                if (!commit.ParentId.Equals(CommitId.EmptyId) && !newCommitIds.Contains(commit.ParentId))
+                if (!commit.ParentId.Equals(CommitId.EmptyId) && !knownCommitIds.Contains(commit.ParentId))
                 {
                     errorDescription = Strings.UnknownCommitParentInCommit(commit.Id, commit.ParentId);
                     return false;
                 }
 
-                if (commit.SecondParentId != null && !newCommitIds.Contains(commit.SecondParentId))
+                if (commit.SecondParentId != null && !knownCommitIds.Contains(commit.SecondParentId))
                 {
                     errorDescription = Strings.UnknownCommitSecondParentInCommit(
                         commit.Id, commit.SecondParentId);
@@ -224,7 +224,7 @@ namespace Galmeria.Collaboration.ServerDataProvider
                     return false;
                 }
 
-                if (!newCommitIds.Add(commit.Id))
+                if (!knownCommitIds.Add(commit.Id))
                 {
                     errorDescription = Strings.CommitWithIdAlreadyExists(commit.Id);
                     return false;
